@@ -43,7 +43,7 @@ public class StreamSession : ISession
     {
         // A zero-byte read waits for data without taking any, so that no thread is held while the
         // line is idle; the rest of a packet follows its type byte closely.
-        await stream.ReadAsync(Memory<byte>.Empty);
+        _ = await stream.ReadAsync(Memory<byte>.Empty);
         return ReadPacket();
     }
 
