@@ -75,8 +75,9 @@ try
             var sweep = stitcher.Dequeue();
             var amplitudes = sweep.Amplitudes;
             config.Bands.First(b => b.BandId == sweep.BandId).Scale(amplitudes);
+            var max = amplitudes.Max();
             Console.WriteLine($"Sweep {++sweeps}, band {sweep.BandId}: {amplitudes.Length} samples, min {amplitudes.Min()} dBm, " +
-                              $"max {amplitudes.Max()} dBm, peak at {Array.IndexOf(amplitudes, amplitudes.Max())}");
+                              $"max {max} dBm, peak at {Array.IndexOf(amplitudes, max)}");
         }
     }
     module.Unsubscribe(parcels);

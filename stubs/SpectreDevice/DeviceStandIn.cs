@@ -255,12 +255,14 @@ public class DeviceStandIn : IDisposable
     {
         try
         {
+            // The samples of a band are the same on every pass.
+            var data = current.Select(Samples).ToArray();
             for (int n = 0; n < request.SweepCount; n++)
             {
-                foreach (var band in current)
+                for (int b = 0; b < current.Length; b++)
                 {
+                    var band = current[b];
                     var size = band.DataType.GetSize();
-                    var data = Samples(band);
                     // ParcelCount is one byte, so a parcel outgrows MaxTransfer rather than make
                     // a 256th.
                     var perParcel = Math.Max(Math.Max(1, transfer / size), (band.Resolution + 254) / 255);
@@ -282,11 +284,11 @@ public class DeviceStandIn : IDisposable
                                 SweepTotal = band.Resolution,
                             },
                             DataCount = (ushort)samples,
-                            Data = data[(index * size)..((index + samples) * size)],
+                            Data = data[b][(index * size)..((index + samples) * size)],
                         });
                     }
                     // The sweep is finished once its last band is out, before that band's interval.
-                    if (band == current[^1]) Interlocked.Increment(ref sweepsSinceReset);
+                    if (b == current.Length - 1) Interlocked.Increment(ref sweepsSinceReset);
                     await Task.Delay((int)band.SweepInterval, token);
                 }
             }
