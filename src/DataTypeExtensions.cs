@@ -49,14 +49,14 @@ public static class DataTypeExtensions
 
                 return amp_f32;
 
-            // Int8 bytes are read as unsigned, so 0xFF becomes 255, not -1.
+            // Int8 bytes are signed, so 0xFF becomes -1, not 255.
             case SpectrumDataType.Int8:
                 var amp_i8 = new double[data.Length];
 
                 for (int i = 0; i < data.Length; i++)
                 {
                     // no endian conversion needed
-                    amp_i8[i] = data[i];
+                    amp_i8[i] = (sbyte)data[i];
                 }
 
                 return amp_i8;

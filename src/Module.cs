@@ -65,6 +65,7 @@ public class Module : IDisposable
             }
 
             subscribers[topic].Add(channel);
+            if (closed) channel.Writer.Complete();
 
             return new Subscriber(topic, channel);
         }
@@ -84,6 +85,7 @@ public class Module : IDisposable
             }
 
             oneTimeSubscribers[topic].Add(channel);
+            if (closed) channel.Writer.Complete();
 
             return new Subscriber(topic, channel);
         }
@@ -95,6 +97,7 @@ public class Module : IDisposable
         {
             var channel = Channel.CreateBounded<IPacket>(1);
             allSubscribers.Add(channel);
+            if (closed) channel.Writer.Complete();
 
             // The topic is used as a marker for this list, and Unsubscribe relies on its value
             // being zero.
@@ -106,8 +109,9 @@ public class Module : IDisposable
     {
         lock (syncLock)
         {
-            // Zero marks an all-packet subscription; one-time subscriptions are not searched here.
-            if ((byte)subscriber.Topic == 0)
+            // Zero marks an all-packet subscription, but a RequestError subscription has it too, so
+            // the list must hold the channel; one-time subscriptions are not searched here.
+            if ((byte)subscriber.Topic == 0 && allSubscribers.Contains(subscriber.channel))
             {
                 allSubscribers.RemoveAll(ch => ReferenceEquals(ch, subscriber.channel));
             }
@@ -209,32 +213,37 @@ public class Module : IDisposable
     }
 
     /// <summary>
-    /// Idempotent by the closed flag; both loops and Dispose call it.
+    /// Idempotent by the closed flag, under syncLock because both loops and Dispose call it.
     /// </summary>
     private void Close()
     {
-        if (closed) return;
-
-        closed = true;
-
-        // Disposing the session is what stops a read loop blocked in ReadPacketAsync.
-        session.Dispose();
-
-        foreach (var subscriber in allSubscribers)
+        lock (syncLock)
         {
-            subscriber.Writer.Complete();
-        }
+            if (closed) return;
 
-        foreach (var subs in subscribers.Values)
-        foreach (var subscriber in subs)
-        {
-            subscriber.Writer.Complete();
-        }
+            closed = true;
 
-        foreach (var subs in oneTimeSubscribers.Values)
-        foreach (var subscriber in subs)
-        {
-            subscriber.Writer.Complete();
+            // Disposing the session is what stops a read loop blocked in ReadPacketAsync.
+            session.Dispose();
+            // Completing the queue lets the write loop end.
+            inputChannel.Writer.TryComplete();
+
+            foreach (var subscriber in allSubscribers)
+            {
+                subscriber.Writer.Complete();
+            }
+
+            foreach (var subs in subscribers.Values)
+            foreach (var subscriber in subs)
+            {
+                subscriber.Writer.Complete();
+            }
+
+            foreach (var subs in oneTimeSubscribers.Values)
+            foreach (var subscriber in subs)
+            {
+                subscriber.Writer.Complete();
+            }
         }
     }
 

@@ -74,12 +74,17 @@ public class ModuleTests : IDisposable
 
         module.Unsubscribe(pongs);
         module.Unsubscribe(all);
-        // Once this one-time subscriber has its packet, the dispatch that skipped the others is over.
+        module.Unsubscribe(errors);
+        // Once these one-time subscribers have their packets, the dispatches that skipped the others are over.
         var witness = module.SubscribeOne(PacketType.PongConfirm);
+        var errorWitness = module.SubscribeOne(PacketType.RequestError);
+        peer.WritePacket(new RequestError());
         peer.WritePacket(new PongConfirm { SequenceId = 3 });
+        Assert.IsType<RequestError>(await Receive(errorWitness));
         Assert.Equal(3, (await Receive(witness)).Sequence);
         await NothingArrives(pongs);
         await NothingArrives(all);
+        await NothingArrives(errors);
     }
 
     [Fact]

@@ -5,8 +5,7 @@ namespace Spectre.Tests;
 public class SampleTests
 {
     [Theory]
-    // Int8 is read unsigned.
-    [InlineData(SpectrumDataType.Int8, new byte[] { 0xFF, 0x01 }, new double[] { 255, 1 })]
+    [InlineData(SpectrumDataType.Int8, new byte[] { 0xFF, 0x01 }, new double[] { -1, 1 })]
     [InlineData(SpectrumDataType.Int16, new byte[] { 0xFF, 0xFE, 0x01, 0x00, 0x05 }, new double[] { -2, 256 })]
     [InlineData(SpectrumDataType.Int32, new byte[] { 0, 0, 0, 1, 0xFF, 0xFF, 0xFF, 0xFF, 9, 9 }, new double[] { 1, -1 })]
     [InlineData(SpectrumDataType.Int64, new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFE, 1, 2, 3 }, new double[] { -2 })]
